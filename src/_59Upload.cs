@@ -1,0 +1,199 @@
+/*
+ * Defines the page control, which carries upload settings and an UploadComplete event. It also
+ * defines FileList and UploadFile, the public types that carry each finished file's ID, name and
+ * full path. The event keeps its handlers in one private delegate, and every handler takes a
+ * FileList.
+ */
+using System.Collections.Generic;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.ComponentModel;
+using System.Web;
+
+namespace _59UploadControl
+{
+    /// <summary>
+    /// 自定义控件
+    /// </summary>
+    [DefaultProperty("Text"), 
+        ToolboxData("<{0}:_59Upload runat=server></{0}:_59Upload>")]
+    public class _59Upload : WebControl 
+    {
+        
+         public string RegCode
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Getter-only auto-property with no initializer, so it can only be assigned in a
+        /// constructor of this class.
+        /// </summary>
+        [Category("Appearance")]
+        public string RegUser
+         {
+          get ;
+        }
+
+        [Category("Appearance")]
+        [DefaultValue(""), Bindable(true), Localizable(true)]
+        public string CopyRight
+        {
+            // Fixed text; with no setter, neither markup nor code can change it.
+            get { return "Copyright © 示范工作室 2008"; }
+        }
+
+        #region Field
+        /// <summary>
+        /// DefaultValue only informs designers and serializers; it never assigns the property, so
+        /// an unset int property here reads 0 and an unset string reads null.
+        /// </summary>
+        [DefaultValue(""), Category("Appearance"), Bindable(true), Localizable(true)]
+        public string FileTypes
+        {
+            get;
+            set;
+        }
+
+        [DefaultValue("4096"), Category("Appearance"), Bindable(true), Localizable(true)]
+        public int MaxRequestLength
+        {
+            get;
+            set;
+        }
+
+        [DefaultValue(""), Category("Appearance"), Bindable(true), Localizable(true)]
+        public string TempPath
+        {
+            get;
+            set;
+        }
+
+        [DefaultValue(""), Category("Appearance"), Bindable(true), Localizable(true)]
+        public string FileSavePath
+        {
+            get;
+            set;
+        }
+
+
+        [DefaultValue(""), Category("Appearance"), Bindable(true), Localizable(true)]
+        public int FileNums
+        {
+            get;
+            set;
+        }
+
+
+        /// <summary>
+        /// 完成上传事件委托类型
+        /// </summary>
+        /// <param name="InfoList"></param>
+        public delegate void CompleteUpload(FileList InfoList);//处理事件的委托类型
+        /// <summary>
+        /// Backing delegate for UploadComplete; it is null until a handler is added.
+        /// </summary>
+        private CompleteUpload m_Onend;
+        #endregion
+
+        #region Property
+        /// <summary>
+        /// 上传事件委托实例
+        /// </summary>
+        public event CompleteUpload UploadComplete
+        {
+            add
+            {
+                // Delegate combination appends the handler, so adding the same handler twice makes
+                // it run twice.
+                m_Onend += value;
+            }
+            remove
+            {
+                // Removes the last matching occurrence. Removing a handler that was never added
+                // changes nothing, and removing the only one leaves the field null.
+                m_Onend -= value;
+            }
+        }
+        /// <summary>
+        /// 是否已经初始化并加载上传文件相关信息操作
+        /// </summary>
+        private bool hasLoaded = false;
+
+        /// <summary>
+        /// 存储上传完全文件信息的集合
+        /// </summary>
+        private  FileList LoadedFiles;
+        #endregion
+
+        /// <summary>
+        /// Runs Startup once, before the control type is first used.
+        /// </summary>
+        static _59Upload()
+        {
+            _59UpRun.Startup();
+        }
+    }
+
+    /// <summary>
+    /// 已经成功上传的文件信息集合类
+    /// </summary>
+    public class FileList : List<UploadFile>
+    {
+        /// <summary>
+        /// Inherits all list behaviour; this constructor only runs Startup before the type is first
+        /// used.
+        /// </summary>
+        static FileList()
+        {
+            _59UpRun.Startup();
+        }
+    }
+
+    /// <summary>
+    /// 已经成功上传文件信息类
+    /// </summary>
+    public class UploadFile
+    {
+        #region Field
+        private string fileID;
+        private string fileName;
+        private string fileSaveFullDir;
+        #endregion
+
+        static UploadFile()
+        {
+            _59UpRun.Startup();
+        }
+
+        #region Property
+
+        /// <summary>
+        /// 当前上传文件的GUID
+        /// </summary>
+        public string ID
+        {
+            // Read-only: fileID can be assigned only inside UploadFile.
+            get { return fileID; }
+        }
+        /// <summary>
+        /// 当前上传文件名称
+        /// </summary>
+        public string FileName
+        {
+            get { return fileName; }
+            set { fileName = value; }
+        }
+        /// <summary>
+        /// 当前上传文件存储的绝对路径
+        /// </summary>
+        public string FileFullPath
+        {
+            get { return fileSaveFullDir; }
+            set { fileSaveFullDir = value; }
+        }
+        #endregion
+    }
+
+}
