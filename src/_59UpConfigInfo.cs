@@ -1,3 +1,9 @@
+using System.Collections.Specialized;
+using System.IO;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Hosting;
+
 namespace _59UploadControl
 {
     /// <summary>
@@ -15,13 +21,41 @@ namespace _59UploadControl
         private string tempPath;
         private string fileSavePath;
         private bool saveType;
+        private string fileTypes;
+        private NameValueCollection pageSettings;
         #endregion
 
         /// <summary>
         /// Internal, so only code in this assembly can create an instance.
         /// </summary>
-        internal _59UpConfigInfo()
+        internal _59UpConfigInfo(HttpContext context)
         {
+            // 页面上的控件设置优先，未设置的取 web.config 的 appSettings
+            pageSettings = context.Application[typeof(_59Upload).Name + context.Request.FilePath] as NameValueCollection ?? new NameValueCollection();
+            limitRequestLength = ((HttpRuntimeSection)WebConfigurationManager.GetSection("system.web/httpRuntime")).MaxRequestLength;
+            if (!int.TryParse(Setting("_59Up.MaxRequestLength"), out maxRequestLength))
+                maxRequestLength = limitRequestLength;
+            if (!int.TryParse(Setting("_59Up.MaxFileNum"), out maxFileNum))
+                maxFileNum = int.MaxValue;
+            tempPath = MapDirectory(Setting("_59Up.TempPath"));
+            fileSavePath = MapDirectory(Setting("_59Up.FileSavePath"));
+            fileTypes = Setting("_59Up.FileTypes");
+        }
+
+        private string Setting(string key)
+        {
+            return pageSettings[key] ?? WebConfigurationManager.AppSettings[key];
+        }
+
+        /// <summary>
+        /// 把 ~/ 开头的虚拟路径映射为物理路径，并创建不存在的目录
+        /// </summary>
+        private static string MapDirectory(string path)
+        {
+            if (VirtualPathUtility.IsAppRelative(path))
+                path = HostingEnvironment.MapPath(path);
+            Directory.CreateDirectory(path);
+            return path;
         }
 
         /// <summary>
@@ -102,6 +136,13 @@ namespace _59UploadControl
             set { fileSavePath = value; }
         }
 
+        /// <summary>
+        /// 允许上传的文件扩展名，逗号分隔；为空时不限
+        /// </summary>
+        public string FileTypes
+        {
+            get { return fileTypes; }
+        }
         #endregion
 
     }

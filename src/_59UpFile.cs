@@ -2,6 +2,8 @@
  * Describes one uploaded file by its temporary path, save directory, name and full path; all but
  * the full path can be set from outside.
  */
+using System.IO;
+
 namespace _59UploadControl
 {
     /// <summary>
@@ -59,5 +61,15 @@ namespace _59UploadControl
             get { return fileFullPath; }
         }
         #endregion
+
+        /// <summary>
+        /// 把临时文件移入保存目录，同名文件被覆盖
+        /// </summary>
+        internal void Save()
+        {
+            fileFullPath = Path.Combine(fileSavePath, fileName);
+            File.Delete(fileFullPath);
+            File.Move(tempFilePath, fileFullPath);
+        }
     }
 }

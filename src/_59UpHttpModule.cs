@@ -53,6 +53,14 @@ namespace _59UploadControl
         #region IHttpModule Members
 
         /// <summary>
+        /// 在请求开始时接管上传请求
+        /// </summary>
+        public void Init(HttpApplication context)
+        {
+            context.BeginRequest += OnApplicationEvent;
+        }
+
+        /// <summary>
         /// 释放该HttpModule占用的相关资源
         /// </summary>
         public void Dispose()
@@ -63,6 +71,31 @@ namespace _59UploadControl
 
         private void OnApplicationEvent(object sender, EventArgs e)
         {
+            HttpContext context = ((HttpApplication)sender).Context;
+            HttpRequest request = context.Request;
+            // 只处理 multipart/form-data 的 POST 请求，其余请求原样通过
+            if (request.HttpMethod != "POST" || !request.ContentType.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
+                return;
+            configInfo = new _59UpConfigInfo(context);
+            uploadProcess = new _59UpProcess();
+            uploadProcess.UploadID = Guid.NewGuid().ToString();
+            uploadProcess.beginTime = DateTime.Now;
+            uploadProcess.TotalSize = request.ContentLength;
+            uploadProcess.tempFilePath = configInfo.TempPath;
+            uploadProcess.FileSavePath = configInfo.FileSavePath;
+            uploadProcess.uploadStatus = _59UpProcess.Status.Uploading;
+            context.Items[typeof(_59UpProcess)] = uploadProcess;
+            streamProcess = new _59UpStreamDeal(uploadProcess, configInfo, request.ContentType, request.ContentEncoding);
+            _59UpHelper = new _59UpHelper(context);
+            try
+            {
+                streamProcess.Deal(_59UpHelper);
+                _59UpHelper.SetRequestBody(streamProcess.ContextBuf);
+            }
+            finally
+            {
+                uploadProcess.Dispose();
+            }
         }
 
     }

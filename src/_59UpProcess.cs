@@ -200,8 +200,85 @@ namespace _59UploadControl
             Complete
         };
 
+        /// <summary>
+        /// 累计已上传的数据流大小，并据此计算速度和剩余时间
+        /// </summary>
+        internal void AddUploaded(int count)
+        {
+            uploadedSize += count;
+            double seconds = (DateTime.Now - uploadBegin).TotalSeconds;
+            if (seconds > 0)
+                speedSize = (int)(uploadedSize / seconds);
+            if (speedSize > 0)
+                currentLeftTime = (int)((totalSize - uploadedSize) / speedSize);
+        }
+
+        /// <summary>
+        /// 开始接收一个文件：只取客户端路径中的文件名，在临时目录中新建临时文件
+        /// </summary>
+        internal void BeginFile(string name)
+        {
+            fileNameWithExt = name.Substring(name.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+            _fileExtName = Path.GetExtension(fileNameWithExt);
+            _tempFileName = Guid.NewGuid().ToString("N");
+            CurrentFilePath = Path.Combine(_tempFilePath, _tempFileName);
+            currentFileStream = File.Create(CurrentFilePath);
+        }
+
+        /// <summary>
+        /// 写入当前文件的内容；没有打开的文件(空的文件域)时丢弃
+        /// </summary>
+        internal void WriteFile(byte[] buffer, int offset, int count)
+        {
+            if (currentFileStream != null)
+                currentFileStream.Write(buffer, offset, count);
+        }
+
+        /// <summary>
+        /// 当前文件接收完毕，加入完成列表
+        /// </summary>
+        internal void EndFile()
+        {
+            if (currentFileStream == null)
+                return;
+            Dispose();
+            finishFiles.Add(new _59UpFile { TempFilePath = CurrentFilePath, FileSavePath = fileSaveFullDir, FileName = fileNameWithExt });
+        }
+
+        /// <summary>
+        /// 拒绝本次上传：记录错误并删除已经接收的临时文件
+        /// </summary>
+        internal void Fail(int code, string message)
+        {
+            _uploadStatus = Status.HasError;
+            currentErrorCode = code;
+            currentErrorMessage = message;
+            Dispose();
+            if (CurrentFilePath != null)
+                File.Delete(CurrentFilePath);
+            foreach (_59UpFile file in finishFiles)
+                File.Delete(file.TempFilePath);
+            finishFiles.Clear();
+        }
+
+        /// <summary>
+        /// 上传完成：把全部文件从临时目录移入保存目录
+        /// </summary>
+        internal void Complete()
+        {
+            foreach (_59UpFile file in finishFiles)
+                file.Save();
+            _uploadStatus = Status.Complete;
+        }
+
+        /// <summary>
+        /// 关闭正在写入的临时文件
+        /// </summary>
         public void Dispose()
         {
+            if (currentFileStream != null)
+                currentFileStream.Close();
+            currentFileStream = null;
         }
     }
 }

@@ -7,6 +7,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
 
@@ -67,6 +68,7 @@ namespace _59UploadControl
         private int findFileStreamStartTag = 0;
         private int maxTempFileBufferSize = 0;
         private _59UpProcess currentUserProcess;
+        private _59UpConfigInfo configInfo;
         private MemoryStream currentServerBufferStream;
         private MemoryStream currentServerTempBufferStream;
         /// <summary>
@@ -177,6 +179,163 @@ namespace _59UploadControl
         {
             get { return contentEncoding; }
         }
+
+        /// <summary>
+        /// 当前步骤要寻找的标志
+        /// </summary>
+        private byte[] currentTag
+        {
+            get { return new byte[][] { FileNameStart, FileNameEnd, FileStreamStart, FileStreamEnd }[(int)findCurrentBoundaryTagPoint]; }
+        }
+
+        private bool hasError
+        {
+            get { return currentUserProcess.uploadStatus == _59UpProcess.Status.HasError; }
+        }
         #endregion
+
+        /// <summary>
+        /// 按请求的媒体类型和编码初始化解析状态；请求超过允许的最大值时拒绝
+        /// </summary>
+        internal _59UpStreamDeal(_59UpProcess process, _59UpConfigInfo config, string contentType, Encoding encoding)
+        {
+            currentUserProcess = process;
+            configInfo = config;
+            currentServerBufferStream = new MemoryStream();
+            currentServerTempBufferStream = new MemoryStream();
+            totalSize = process.TotalSize;
+            MaxRequestLength = (Int64)config.MaxRequestLength * 1024;
+            Updir = contentType;
+            contentEncoding = encoding;
+            BoundaryFlag = encoding.GetBytes(contentType.Substring(contentType.IndexOf("boundary=") + 9).Trim('"'));
+            BoundaryFlagSize = BoundaryFlag.Length;
+            // 文件流以 \r\n-- 加请求的头标记结束
+            FileStreamEnd = FileStreamEnd.Concat(BoundaryFlag).ToArray();
+            maxTempFileBufferSize = 65536;
+            if (totalSize > MaxRequestLength)
+                Fail(1, "上传内容超过允许的最大值 " + config.MaxRequestLength + " KB");
+        }
+
+        /// <summary>
+        /// 分段读取整个请求流(先取预加载部分，再读其余部分)
+        /// </summary>
+        internal void Deal(_59UpHelper helper)
+        {
+            byte[] buffer = helper.GetPreloadedBody();
+            Deal(buffer, buffer.Length);
+            buffer = new byte[maxTempFileBufferSize];
+            int count;
+            while (currentPoint < totalSize && (count = helper.ReadBody(buffer, (int)Math.Min(maxTempFileBufferSize, totalSize - currentPoint))) > 0)
+                Deal(buffer, count);
+            Finish();
+        }
+
+        /// <summary>
+        /// 请求流读完：其余内容缓冲到共享内存流，文件移入保存目录
+        /// </summary>
+        internal void Finish()
+        {
+            if (hasError)
+                return;
+            currentServerBufferStream.Write(currentServerTempBufferStream.GetBuffer(), 0, (int)currentServerTempBufferStream.Length);
+            currentUserProcess.Complete();
+        }
+
+        /// <summary>
+        /// 解析一段请求流；标志可能分在两段之间，尚不能确定的尾部留在临时内存流中
+        /// </summary>
+        internal void Deal(byte[] data, int count)
+        {
+            currentPoint += count;
+            currentUserProcess.AddUploaded(count);
+            if (hasError)
+                return;
+            currentServerTempBufferStream.Write(data, 0, count);
+            byte[] buffer = currentServerTempBufferStream.GetBuffer();
+            int length = (int)currentServerTempBufferStream.Length;
+            int start = 0;
+            int found;
+            while ((found = IndexOf(buffer, start, length, currentTag)) >= 0)
+            {
+                Take(buffer, start, found - start);
+                start = found + currentTag.Length;
+                currentServerBufferStream.Write(buffer, found, start - found);
+                FoundTag();
+                if (hasError)
+                    return;
+            }
+            int keep = Math.Min(length - start, currentTag.Length - 1);
+            Take(buffer, start, length - start - keep);
+            Buffer.BlockCopy(buffer, length - keep, buffer, 0, keep);
+            currentServerTempBufferStream.SetLength(keep);
+        }
+
+        /// <summary>
+        /// 文件流写入临时文件，其余内容缓冲到共享内存流
+        /// </summary>
+        private void Take(byte[] buffer, int offset, int count)
+        {
+            if (findCurrentBoundaryTagPoint == FindBoundaryStep.findFileStreamEnd)
+                currentUserProcess.WriteFile(buffer, offset, count);
+            else
+                currentServerBufferStream.Write(buffer, offset, count);
+        }
+
+        /// <summary>
+        /// 找到当前标志后的处理，并转到下一步
+        /// </summary>
+        private void FoundTag()
+        {
+            switch (findCurrentBoundaryTagPoint)
+            {
+                case FindBoundaryStep.findFileNameStartTag:
+                    findPointFlag = (int)currentServerBufferStream.Length;
+                    break;
+                case FindBoundaryStep.findFileNameEndTag:
+                    BeginFile(contentEncoding.GetString(currentServerBufferStream.GetBuffer(), findPointFlag, (int)currentServerBufferStream.Length - FileNameEnd.Length - findPointFlag));
+                    break;
+                case FindBoundaryStep.findFileStreamEnd:
+                    currentUserProcess.EndFile();
+                    break;
+            }
+            findCurrentBoundaryTagPoint = (FindBoundaryStep)(((int)findCurrentBoundaryTagPoint + 1) % 4);
+        }
+
+        /// <summary>
+        /// 开始接收一个文件，检查文件个数和类型；空的文件域不产生文件
+        /// </summary>
+        private void BeginFile(string name)
+        {
+            if (name.Length == 0)
+                return;
+            currentUserProcess.BeginFile(name);
+            string extName = currentUserProcess.fileExtName;
+            if (++findFileStreamStartTag > configInfo.MaxFileNum)
+                Fail(2, "一次最多上传 " + configInfo.MaxFileNum + " 个文件");
+            else if (!string.IsNullOrEmpty(configInfo.FileTypes) && !configInfo.FileTypes.Split(',').Any(type => type.Trim().Equals(extName, StringComparison.OrdinalIgnoreCase)))
+                Fail(3, "不允许上传 " + extName + " 类型的文件");
+        }
+
+        /// <summary>
+        /// 拒绝本次上传，不再交还任何请求内容
+        /// </summary>
+        private void Fail(int code, string message)
+        {
+            currentUserProcess.Fail(code, message);
+            currentServerBufferStream.SetLength(0);
+        }
+
+        private static int IndexOf(byte[] buffer, int start, int length, byte[] tag)
+        {
+            for (int i = start; i <= length - tag.Length; i++)
+            {
+                int j = 0;
+                while (j < tag.Length && buffer[i + j] == tag[j])
+                    j++;
+                if (j == tag.Length)
+                    return i;
+            }
+            return -1;
+        }
     }
 }

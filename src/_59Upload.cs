@@ -4,7 +4,9 @@
  * full path. The event keeps its handlers in one private delegate, and every handler takes a
  * FileList.
  */
+using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.ComponentModel;
@@ -125,7 +127,74 @@ namespace _59UploadControl
         /// 存储上传完全文件信息的集合
         /// </summary>
         private  FileList LoadedFiles;
+
+        /// <summary>
+        /// 本次请求的上传进度类，由HttpModule放入HttpContext.Items
+        /// </summary>
+        private _59UpProcess uploadProcess;
         #endregion
+
+        /// <summary>
+        /// 读取本次上传的结果：完成时触发UploadComplete
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (hasLoaded)
+                return;
+            hasLoaded = true;
+            uploadProcess = Context.Items[typeof(_59UpProcess)] as _59UpProcess;
+            if (uploadProcess == null || uploadProcess.uploadStatus != _59UpProcess.Status.Complete)
+                return;
+            LoadedFiles = new FileList();
+            foreach (_59UpFile file in uploadProcess.FinishFiles)
+                LoadedFiles.Add(new UploadFile { FileName = file.FileName, FileFullPath = file.FileFullPath });
+            if (m_Onend != null)
+                m_Onend(LoadedFiles);
+        }
+
+        /// <summary>
+        /// 表单改为multipart/form-data，并把本页的上传设置交给HttpModule(按页面路径存入Application)
+        /// </summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Page.Form.Enctype = "multipart/form-data";
+            NameValueCollection settings = new NameValueCollection();
+            settings["_59Up.TempPath"] = TempPath;
+            settings["_59Up.FileSavePath"] = FileSavePath;
+            if (MaxRequestLength > 0)
+                settings["_59Up.MaxRequestLength"] = MaxRequestLength.ToString();
+            if (FileNums > 0)
+                settings["_59Up.MaxFileNum"] = FileNums.ToString();
+            settings["_59Up.FileTypes"] = FileTypes;
+            Page.Application[typeof(_59Upload).Name + Page.Request.FilePath] = settings;
+        }
+
+        /// <summary>
+        /// 输出FileNums个文件上传框、错误消息和版权信息
+        /// </summary>
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            for (int i = 0; i < Math.Max(FileNums, 1); i++)
+            {
+                writer.AddAttribute(HtmlTextWriterAttribute.Type, "file");
+                writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID + "$" + i);
+                if (!string.IsNullOrEmpty(FileTypes))
+                    writer.AddAttribute("accept", FileTypes);
+                writer.RenderBeginTag(HtmlTextWriterTag.Input);
+                writer.RenderEndTag();
+            }
+            if (uploadProcess != null && uploadProcess.uploadStatus == _59UpProcess.Status.HasError)
+            {
+                writer.RenderBeginTag(HtmlTextWriterTag.P);
+                writer.WriteEncodedText(uploadProcess.ErrorMessage);
+                writer.RenderEndTag();
+            }
+            writer.RenderBeginTag(HtmlTextWriterTag.P);
+            writer.WriteEncodedText(CopyRight);
+            writer.RenderEndTag();
+        }
 
         /// <summary>
         /// Runs Startup once, before the control type is first used.
@@ -157,7 +226,7 @@ namespace _59UploadControl
     public class UploadFile
     {
         #region Field
-        private string fileID;
+        private string fileID = Guid.NewGuid().ToString();
         private string fileName;
         private string fileSaveFullDir;
         #endregion
