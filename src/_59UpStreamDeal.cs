@@ -64,8 +64,8 @@ namespace _59UploadControl
         /// </summary>
         private FindBoundaryStep findCurrentBoundaryTagPoint = FindBoundaryStep.findFileNameStartTag;
         private bool findMarcoHasDone = false;
-        private int findPointFlag = 0;
-        private int findFileStreamStartTag = 0;
+        private int fileNameStartPoint = 0;
+        private int fileNum = 0;
         private int maxTempFileBufferSize = 0;
         private _59UpProcess currentUserProcess;
         private _59UpConfigInfo configInfo;
@@ -75,12 +75,12 @@ namespace _59UploadControl
         /// Int64, so request lengths beyond int's 2,147,483,647 limit still fit.
         /// </summary>
         private Int64 totalSize;
-        private Int64 MaxRequestLength;
+        private Int64 maxRequestSize;
         private Int64 currentPoint;
-        private string TempPath;
-        private string Updir;
-        private byte[] BoundaryFlag;
-        private int BoundaryFlagSize;
+        private string tempPath;
+        private string contentType;
+        private byte[] boundaryFlag;
+        private int boundaryFlagSize;
         private Encoding contentEncoding;
         #endregion
 
@@ -127,9 +127,9 @@ namespace _59UploadControl
         /// </summary>
         public Int64 MaxRequestSize
         {
-            // Read-only from outside; the limit lives in the MaxRequestLength field, which only
+            // Read-only from outside; the limit lives in the maxRequestSize field, which only
             // this class can assign.
-            get { return MaxRequestLength; }
+            get { return maxRequestSize; }
         }
         /// <summary>
         /// 流指针
@@ -140,42 +140,40 @@ namespace _59UploadControl
             set { currentPoint = value; }
         }
         /// <summary>
-        /// Private wrapper over the TempPath field. The two names differ only in case, which C#
-        /// treats as distinct identifiers.
+        /// Private wrapper over the tempPath field.
         /// </summary>
-        private string tempPath
+        private string TempPath
         {
-            get { return TempPath; }
+            get { return tempPath; }
         }
         /// <summary>
         /// HTTP请求的媒体类型(MIME Type)，主要指二进制文件类型,text/plain
         /// </summary>
-        public string contextType
+        public string ContentType
         {
-            // Backed by the Updir field.
-            get { return Updir; }
+            get { return contentType; }
         }
         /// <summary>
         /// 请求的头标记
         /// </summary>
-        public byte[] boundaryFlag
+        public byte[] BoundaryFlag
         {
             // Returns the stored array itself, not a copy, so a caller that writes into it changes
             // the boundary this instance holds.
-            get { return BoundaryFlag; }
+            get { return boundaryFlag; }
         }
         /// <summary>
         /// 请求的头标记长度
         /// </summary>
-        public int boundaryFlagSize
+        public int BoundaryFlagSize
         {
             // Stored in its own field rather than computed from the array's Length.
-            get { return BoundaryFlagSize; }
+            get { return boundaryFlagSize; }
         }
         /// <summary>
         /// 请求内容的编码格式
         /// </summary>
-        public Encoding contextEncoding
+        public Encoding ContentEncoding
         {
             get { return contentEncoding; }
         }
@@ -204,15 +202,15 @@ namespace _59UploadControl
             currentServerBufferStream = new MemoryStream();
             currentServerTempBufferStream = new MemoryStream();
             totalSize = process.TotalSize;
-            MaxRequestLength = (Int64)config.MaxRequestLength * 1024;
-            Updir = contentType;
+            maxRequestSize = (Int64)config.MaxRequestLength * 1024;
+            this.contentType = contentType;
             contentEncoding = encoding;
-            BoundaryFlag = encoding.GetBytes(contentType.Substring(contentType.IndexOf("boundary=") + 9).Trim('"'));
-            BoundaryFlagSize = BoundaryFlag.Length;
+            boundaryFlag = encoding.GetBytes(contentType.Substring(contentType.IndexOf("boundary=") + 9).Trim('"'));
+            boundaryFlagSize = boundaryFlag.Length;
             // 文件流以 \r\n-- 加请求的头标记结束
-            FileStreamEnd = FileStreamEnd.Concat(BoundaryFlag).ToArray();
+            FileStreamEnd = FileStreamEnd.Concat(boundaryFlag).ToArray();
             maxTempFileBufferSize = 65536;
-            if (totalSize > MaxRequestLength)
+            if (totalSize > maxRequestSize)
                 Fail(1, "上传内容超过允许的最大值 " + config.MaxRequestLength + " KB");
         }
 
@@ -289,10 +287,10 @@ namespace _59UploadControl
             switch (findCurrentBoundaryTagPoint)
             {
                 case FindBoundaryStep.findFileNameStartTag:
-                    findPointFlag = (int)currentServerBufferStream.Length;
+                    fileNameStartPoint = (int)currentServerBufferStream.Length;
                     break;
                 case FindBoundaryStep.findFileNameEndTag:
-                    BeginFile(contentEncoding.GetString(currentServerBufferStream.GetBuffer(), findPointFlag, (int)currentServerBufferStream.Length - FileNameEnd.Length - findPointFlag));
+                    BeginFile(contentEncoding.GetString(currentServerBufferStream.GetBuffer(), fileNameStartPoint, (int)currentServerBufferStream.Length - FileNameEnd.Length - fileNameStartPoint));
                     break;
                 case FindBoundaryStep.findFileStreamEnd:
                     currentUserProcess.EndFile();
@@ -310,7 +308,7 @@ namespace _59UploadControl
                 return;
             currentUserProcess.BeginFile(name);
             string extName = currentUserProcess.fileExtName;
-            if (++findFileStreamStartTag > configInfo.MaxFileNum)
+            if (++fileNum > configInfo.MaxFileNum)
                 Fail(2, "一次最多上传 " + configInfo.MaxFileNum + " 个文件");
             else if (!string.IsNullOrEmpty(configInfo.FileTypes) && !configInfo.FileTypes.Split(',').Any(type => type.Trim().Equals(extName, StringComparison.OrdinalIgnoreCase)))
                 Fail(3, "不允许上传 " + extName + " 类型的文件");
