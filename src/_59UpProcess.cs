@@ -37,7 +37,7 @@ namespace _59UploadControl
         private Int64 totalSize = 0;
         private Int64 uploadedSize = 0;
         private int speedSize;
-        private string CurrentFilePath;
+        private string currentFilePath;
         private string fileNameWithExt;
         private string _fileExtName;
         private string _tempFilePath;
@@ -114,9 +114,9 @@ namespace _59UploadControl
         /// <summary>
         /// 当前线程正在处理的文件路径
         /// </summary>
-        public string currentFilePath
+        public string CurrentFilePath
         {
-            get { return CurrentFilePath; }
+            get { return currentFilePath; }
         }
         /// <summary>
         /// 当前线程正在处理的文件名称(包含扩展名)
@@ -221,8 +221,8 @@ namespace _59UploadControl
             fileNameWithExt = name.Substring(name.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
             _fileExtName = Path.GetExtension(fileNameWithExt);
             _tempFileName = Guid.NewGuid().ToString("N");
-            CurrentFilePath = Path.Combine(_tempFilePath, _tempFileName);
-            currentFileStream = File.Create(CurrentFilePath);
+            currentFilePath = Path.Combine(_tempFilePath, _tempFileName);
+            currentFileStream = File.Create(currentFilePath);
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace _59UploadControl
             if (currentFileStream == null)
                 return;
             Dispose();
-            finishFiles.Add(new _59UpFile { TempFilePath = CurrentFilePath, FileSavePath = fileSaveFullDir, FileName = fileNameWithExt });
+            finishFiles.Add(new _59UpFile { TempFilePath = currentFilePath, FileSavePath = fileSaveFullDir, FileName = fileNameWithExt });
         }
 
         /// <summary>
@@ -254,8 +254,8 @@ namespace _59UploadControl
             currentErrorCode = code;
             currentErrorMessage = message;
             Dispose();
-            if (CurrentFilePath != null)
-                File.Delete(CurrentFilePath);
+            if (currentFilePath != null)
+                File.Delete(currentFilePath);
             foreach (_59UpFile file in finishFiles)
                 File.Delete(file.TempFilePath);
             finishFiles.Clear();
