@@ -30,7 +30,7 @@ namespace _59UploadControl
         /// <summary>
         /// Http处理辅助类
         /// </summary>
-        private _59UpHelper _59UpHelper;
+        private _59UpHelper httpHelper;
 
         #endregion
 
@@ -86,11 +86,11 @@ namespace _59UploadControl
             uploadProcess.uploadStatus = _59UpProcess.Status.Uploading;
             context.Items[typeof(_59UpProcess)] = uploadProcess;
             streamProcess = new _59UpStreamDeal(uploadProcess, configInfo, request.ContentType, request.ContentEncoding);
-            _59UpHelper = new _59UpHelper(context);
+            httpHelper = new _59UpHelper(context);
             try
             {
-                streamProcess.Deal(_59UpHelper);
-                _59UpHelper.SetRequestBody(streamProcess.ContextBuf);
+                streamProcess.Deal(httpHelper);
+                httpHelper.SetRequestBody(streamProcess.ContextBuf);
             }
             finally
             {
