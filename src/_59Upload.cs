@@ -96,7 +96,7 @@ namespace _59UploadControl
         /// <summary>
         /// Backing delegate for UploadComplete; it is null until a handler is added.
         /// </summary>
-        private CompleteUpload m_Onend;
+        private CompleteUpload onUploadComplete;
         #endregion
 
         #region Property
@@ -109,13 +109,13 @@ namespace _59UploadControl
             {
                 // Delegate combination appends the handler, so adding the same handler twice makes
                 // it run twice.
-                m_Onend += value;
+                onUploadComplete += value;
             }
             remove
             {
                 // Removes the last matching occurrence. Removing a handler that was never added
                 // changes nothing, and removing the only one leaves the field null.
-                m_Onend -= value;
+                onUploadComplete -= value;
             }
         }
         /// <summary>
@@ -149,8 +149,8 @@ namespace _59UploadControl
             LoadedFiles = new FileList();
             foreach (_59UpFile file in uploadProcess.FinishFiles)
                 LoadedFiles.Add(new UploadFile { FileName = file.FileName, FileFullPath = file.FileFullPath });
-            if (m_Onend != null)
-                m_Onend(LoadedFiles);
+            if (onUploadComplete != null)
+                onUploadComplete(LoadedFiles);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace _59UploadControl
         #region Field
         private string fileID = Guid.NewGuid().ToString();
         private string fileName;
-        private string fileSaveFullDir;
+        private string fileFullPath;
         #endregion
 
         static UploadFile()
@@ -259,8 +259,8 @@ namespace _59UploadControl
         /// </summary>
         public string FileFullPath
         {
-            get { return fileSaveFullDir; }
-            set { fileSaveFullDir = value; }
+            get { return fileFullPath; }
+            set { fileFullPath = value; }
         }
         #endregion
     }
